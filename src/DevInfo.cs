@@ -45,6 +45,7 @@ namespace DeviceInfo
             // OEM IDs must be loaded before device enumeration, because getFilterID checks against
             // them.
             getOEMID();
+            getUnActID();
             getDeviceID();
             Re_Detect = reDetect;
             DetectFlag = reDetect;
@@ -60,6 +61,8 @@ namespace DeviceInfo
             for (int DevIndex = 0; DevIndex < TotalDeviceCount; DevIndex++)
             {
                 Info[DevIndex].ID = DeviceID[DevIndex];
+                DigitalTunerCount = 0;
+                AnalogTunerCount = 0;
                 string result = string.Empty;
                 if (bOEMID[DevIndex] == false)
                 {
@@ -931,7 +934,7 @@ namespace DeviceInfo
             {
                 string result = string.Empty;
                 string OEMresult = string.Empty;
-                if (bOEMDev == false)
+                if (bOEMID[DeviceID.IndexOf(DevID)] == false)
                 {
                     if (getKWInfo(DevID, i.ToString(), "SourceType", ref result) == false)
                     {
@@ -1061,7 +1064,7 @@ namespace DeviceInfo
             {
                 string result = string.Empty;
                 string OEMresult = string.Empty;
-                if (bOEMDev == false)
+                if (bOEMID[DeviceID.IndexOf(DevID)] == false)
                 {
                     if (getKWInfo(DevID, i.ToString(), "Support", ref result) == false)
                     {
