@@ -1535,8 +1535,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                // No tuning space is set for the ATSC provider here. SetATSCTuneing exists but is
-                // not called in either probe.
+                _hr = SetATSCTuneing(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1601,6 +1600,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
+                _hr = SetDVBCTuneing(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1726,6 +1726,7 @@ namespace DeviceInfo
                 }
                 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
+                _hr = SetATSCTuneing(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1780,6 +1781,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
+                _hr = SetDVBCTuneing(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {

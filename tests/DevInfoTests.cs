@@ -56,6 +56,8 @@ namespace DeviceInfo.Tests
             // The receiver lists no source that feeds it, so it does not connect.
             _system.Add("BDASourceFiltersCategory", "USB BDA Tuner", InstalledSystem.UsbPath("eb1a", "2871", "5&1c2e4d6f&0&2"), "from=" + InstalledSystem.DVBC);
             _system.Add("BDAReceiverComponentsCategory", "USB BDA Capture", InstalledSystem.UsbPath("eb1a", "2871", "5&1c2e4d6f&0&2"));
+            // Its name says no type either: only the ATSC provider, given its tuning space, connects.
+            _system.Add("BDASourceFiltersCategory", "USB BDA Source", InstalledSystem.UsbPath("187f", "0202", "5&2b&0&6"), "from=" + InstalledSystem.ATSC);
             string dual = InstalledSystem.UsbPath("1f71", "0300", "5&7&0&5");
             _system.AddDigital("USB Dual DVB-T A", dual, InstalledSystem.DVBT);
             _system.AddDigital("USB Dual DVB-T B", dual, InstalledSystem.DVBT);
@@ -65,6 +67,7 @@ namespace DeviceInfo.Tests
             Assert.Equal("Hybrid Device|1|FalseFalseFalseFalse|PCI Hybrid DVB-T Tuner,PCI Hybrid DVB-T Capture,1|PCI Hybrid Crossbar,TrueTrueTrueFalseTrueFalseTrue",
                 InstalledSystem.Describe(cards[Hybrid]));
             Assert.Equal("Digital Device|0|FalseFalseFalseFalse|USB BDA Tuner,,6", InstalledSystem.Describe(cards[Stick]));
+            Assert.Equal("Digital Device|0|FalseFalseFalseFalse|USB BDA Source,,3", InstalledSystem.Describe(cards["187f,0202"]));
             Assert.Equal("Dual Device|2|FalseFalseFalseFalse|USB Dual DVB-T A Tuner,USB Dual DVB-T A Capture,1|USB Dual DVB-T B Tuner,USB Dual DVB-T B Capture,1",
                 InstalledSystem.Describe(cards["1f71,0300"]));
             string[] res = File.ReadAllLines(_system.DeviceRes);

@@ -16,6 +16,7 @@ namespace DeviceInfo.Tests
     public class InstalledSystem : IDisposable
     {
         public const string DVBT = "Microsoft DVBT Network Provider";
+        public const string ATSC = "Microsoft ATSC Network Provider";
         public const string DVBC = "Microsoft DVBC Network Provider";
         private const string ShellFolders = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
         private const string ProductKey = @"HKEY_LOCAL_MACHINE\Software\Wow6432Node\TalviVel Multimedia\TiVme";
@@ -36,7 +37,7 @@ namespace DeviceInfo.Tests
             Registry.SetValue(ShellFolders, "AppData", Path.Combine(Folder, "AppData"));
             Registry.SetValue(ProductKey, "AppPath", Folder);
             Environment.SetEnvironmentVariable("DSHOW_DEVICES", Path.Combine(Folder, "devices.txt"));
-            foreach (string provider in new string[] { DVBT, "Microsoft ATSC Network Provider", "Microsoft DVBS Network Provider", DVBC })
+            foreach (string provider in new string[] { DVBT, ATSC, "Microsoft DVBS Network Provider", DVBC })
             {
                 Devices.Add("BDANetworkProvidersCategory|" + provider + @"|@device:sw:{71985f4b-1ca1-11d3-9cc8-00c04f7971e0}\" + provider);
             }

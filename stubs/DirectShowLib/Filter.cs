@@ -106,7 +106,7 @@ namespace DirectShowLib
         public readonly Pin InputPin;
         public readonly Pin OutputPin;
         private readonly Dictionary<string, string[]> _attributes = new Dictionary<string, string[]>();
-        private ITuningSpace _tuningSpace;
+        public ITuningSpace TuningSpace;
 
         public Filter(string[] parts)
         {
@@ -193,7 +193,7 @@ namespace DirectShowLib
 
         public int put_TuningSpace(ITuningSpace tuningSpace)
         {
-            _tuningSpace = tuningSpace;
+            TuningSpace = tuningSpace;
             return 0;
         }
     }

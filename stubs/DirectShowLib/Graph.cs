@@ -1,5 +1,6 @@
 // Stand-in for DirectShow and the capture cards: a filter graph that connects two filters where
-// the device list says that the one feeds the other.
+// the device list says that the one feeds the other, a network provider only once it has its
+// tuning space.
 using System;
 using System.Collections.Generic;
 
@@ -49,6 +50,11 @@ namespace DirectShowLib
             if (output == null || input == null)
             {
                 return Filter.E_POINTER;
+            }
+            // A network provider builds no graph until it has been given its tuning space.
+            if (output.Owner.Category == "BDANetworkProvidersCategory" && output.Owner.TuningSpace == null)
+            {
+                return Filter.VFW_E_CANNOT_CONNECT;
             }
             return Array.IndexOf(input.Owner.Attribute("from"), output.Owner.Name) >= 0 ? 0 : Filter.VFW_E_CANNOT_CONNECT;
         }
