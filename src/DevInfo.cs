@@ -511,6 +511,8 @@ namespace DeviceInfo
                     }
                     // ExtraDev marks devices found through the OEM list.
                     Info[DevIndex].ExtraDev = true;
+                    ResetKWInfo = false;
+                    Re_Detect = DetectFlag;
                 }
             }
         }

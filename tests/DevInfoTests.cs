@@ -129,6 +129,13 @@ namespace DeviceInfo.Tests
             Assert.Equal("OEM ISDB-T Card|0|TrueFalseTrueTrue|OEM BDA Tuner,OEM BDA Capture,4", InstalledSystem.Describe(cards["1131,7160,d9391461"]));
             Assert.False(cards[Stick].ExtraDev);
             Assert.DoesNotContain("D9391461", File.ReadAllText(_system.DeviceRes));
+
+            // OEMDev.res leaves out the card's analog side, so it is probed; the stick after it is
+            // still read from Device.res.
+            _system.AddAnalog("OEM", InstalledSystem.PciPath("d9391461", "4&5b6c7d8e&0&00f0"), "Video_Tuner", "TV", "Mono");
+            _system.Write("OEMDev.res", "[1131,7160,D9391461]\nModel=1\nSourceType0=4\n");
+            File.WriteAllText(_system.DeviceRes, File.ReadAllText(_system.DeviceRes).Replace("Name=Digital Device", "Name=Kitchen TV"));
+            Assert.Equal("Kitchen TV", _system.Detect(false)[Stick].DevName);
         }
 
         [Fact]
