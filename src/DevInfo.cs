@@ -1350,6 +1350,7 @@ namespace DeviceInfo
                 // The analog probe always forces a save, even when no interface was found.
                 ResetKWInfo = true;
                 #endregion
+                releaseGraph(captureGraph, _tunerFilter, _TVAudioFilter, _objCrossbarFilter);
             }
         }
 
@@ -1468,8 +1469,8 @@ namespace DeviceInfo
             Gategory = FilterCategory.BDASourceFiltersCategory;
             sourceFilter = CreateFilter(Gategory, Source,DevicePath);
 
-            // Each probe replaces the shared graphBuilder and mediaControl fields with a new
-            // graph, so whatever the previous probe left in its graph is dropped along with it.
+            // Each probe puts a new graph in the shared graphBuilder and mediaControl fields, and
+            // releases it with the filters bound into it on every way out.
             graphBuilder = (IGraphBuilder)new FilterGraph();
             ICaptureGraphBuilder2 captureGraph = null;
             captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
@@ -1477,12 +1478,14 @@ namespace DeviceInfo
             _hr = captureGraph.SetFiltergraph(this.graphBuilder);
             if (_hr != 0)
             {
+                releaseGraph(captureGraph, sourceFilter);
                 return ret;
             }
 
             _hr = this.graphBuilder.AddFilter(sourceFilter, "source filter");
             if (_hr != 0)
             {
+                releaseGraph(captureGraph, sourceFilter);
                 return ret;
             }
             // The source filter's input pin is the target for each network provider's output pin
@@ -1502,6 +1505,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
 
@@ -1533,6 +1537,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
 
@@ -1562,6 +1567,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
 
@@ -1598,6 +1604,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
 
@@ -1626,6 +1633,7 @@ namespace DeviceInfo
             }
             #endregion
 
+            releaseGraph(captureGraph, writer, sourceFilter);
             return ret;
         }
 
@@ -1677,12 +1685,14 @@ namespace DeviceInfo
             _hr = captureGraph.SetFiltergraph(this.graphBuilder);
             if (_hr != 0)
             {
+                releaseGraph(captureGraph, sourceFilter);
                 return ret;
             }
 
             _hr = this.graphBuilder.AddFilter(sourceFilter, "source filter");
             if (_hr != 0)
             {
+                releaseGraph(captureGraph, sourceFilter);
                 return ret;
             }
             writer = DsFindPin.ByDirection(sourceFilter, PinDirection.Input, 0);
@@ -1695,6 +1705,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
 
@@ -1724,6 +1735,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
                 
@@ -1751,6 +1763,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
 
@@ -1779,6 +1792,7 @@ namespace DeviceInfo
 
                 if (_hr != 0)
                 {
+                    releaseGraph(captureGraph, writer, sourceFilter);
                     return ret;
                 }
 
@@ -1797,6 +1811,7 @@ namespace DeviceInfo
                     reader = null;
                 }
             }
+            releaseGraph(captureGraph, writer, sourceFilter);
             return ret;
         }
 
@@ -1819,12 +1834,14 @@ namespace DeviceInfo
             _hr = captureGraph.SetFiltergraph(this.graphBuilder);
             if (_hr != 0)
             {
+                releaseGraph(captureGraph, sourceFilter);
                 return result;
             }
 
             _hr = this.graphBuilder.AddFilter(sourceFilter, "source filter");
             if (_hr != 0)
             {
+                releaseGraph(captureGraph, sourceFilter);
                 return result;
             }
 
@@ -1835,6 +1852,7 @@ namespace DeviceInfo
             _hr = this.graphBuilder.AddFilter(Bda_ReceiverFilter, "receiver filter");
             if (_hr != 0)
             {
+                releaseGraph(captureGraph, writer, sourceFilter, Bda_ReceiverFilter);
                 return result;
             }
 
@@ -1848,12 +1866,34 @@ namespace DeviceInfo
             
             this.graphBuilder.RemoveFilter(sourceFilter);
             this.graphBuilder.RemoveFilter(Bda_ReceiverFilter);
+            releaseGraph(captureGraph, writer, reader, sourceFilter, Bda_ReceiverFilter);
             sourceFilter = null;
             Bda_ReceiverFilter = null;
             reader = null;
             writer = null;
 
             return result;
+        }
+
+        /// <summary>
+        /// This ends a probe: the given filters, pins and capture graph builder are released with
+        /// the shared graph, so that no device stays bound in a graph after the probe.
+        /// </summary>
+        private void releaseGraph(params object[] objects)
+        {
+            foreach (object o in objects)
+            {
+                if (o != null && Marshal.IsComObject(o))
+                {
+                    Marshal.FinalReleaseComObject(o);
+                }
+            }
+            if (Marshal.IsComObject(graphBuilder))
+            {
+                Marshal.FinalReleaseComObject(graphBuilder);
+            }
+            graphBuilder = null;
+            mediaControl = null;
         }
 
         /// <summary>
