@@ -16,7 +16,7 @@ namespace DeviceInfo
 
         public static void OutputString(string errorMsg)
         {
-            errorMsg = "DevInfo : " + errorMsg + System.Environment.NewLine;
+            errorMsg = "DevInfo : " + errorMsg + System.Environment.NewLine + "\0";
             OutputDebugString(errorMsg.ToCharArray());
         }
 
@@ -1390,7 +1390,7 @@ namespace DeviceInfo
             dvbTuningSpace.put__NetworkType(typeof(DVBSNetworkProvider).GUID);
             ((IDVBSTuningSpace)dvbTuningSpace).put_SystemType(DVBSystemType.Satellite);
 
-            ILocator _locator = (ILocator)new DVBTLocator();
+            ILocator _locator = (ILocator)new DVBSLocator();
             _locator.put_CarrierFrequency(-1);
             _locator.put_InnerFEC(FECMethod.MethodNotSet);
             _locator.put_InnerFECRate(BinaryConvolutionCodeRate.RateNotSet);

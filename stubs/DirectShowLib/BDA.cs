@@ -150,6 +150,10 @@ namespace DirectShowLib.BDA
     {
     }
 
+    public class DVBSLocator : DVBTLocator
+    {
+    }
+
     public class ATSCLocator : DVBTLocator, IATSCLocator
     {
         public int PhysicalChannel;
