@@ -34,6 +34,8 @@ namespace DeviceInfo
         /// </summary>
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
+            Info.Clear();
+
             Info.Add(new Status()
             {
                 Name = "ApplicationCurrentMemoryUsage(Bytes)",
