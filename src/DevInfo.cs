@@ -342,8 +342,7 @@ namespace DeviceInfo
                     // the same way.
                     if (ResetKWInfo)
                     {
-                        DevInformation nInfo = Info[DevIndex];
-                        setKWInfo(nInfo);
+                        setKWInfo(Info[DevIndex]);
                         ResetKWInfo = false;
                         Re_Detect = DetectFlag;
                     }
@@ -545,8 +544,7 @@ namespace DeviceInfo
                 }
 
                 GetIniFile UnActDevRes = new GetIniFile(fPath);
-                int total;
-                total = UnActDevRes.GetIntValue("UnActDev", "Count", 0);
+                int total = UnActDevRes.GetIntValue("UnActDev", "Count", 0);
                 // Entries are read from key 1 up to Count-1, so with Count=3 only keys "1" and "2"
                 // are loaded.
                 for (int i = 1; i < total; i++)
@@ -566,8 +564,7 @@ namespace DeviceInfo
         {
             for (int i = 0; i < UnActID.Count; i++)
             {
-                string Dev = UnActID[i];
-                if (Dev == DevID)
+                if (UnActID[i] == DevID)
                 {
                     return true;
                 }
@@ -608,8 +605,7 @@ namespace DeviceInfo
         {
             for (int i = 0; i < OEMID.Count; i++)
             {
-                string Dev = OEMID[i];
-                if (Dev.ToUpper() == DevID.ToUpper())
+                if (OEMID[i].ToUpper() == DevID.ToUpper())
                 {
                     return true;
                 }
@@ -647,9 +643,7 @@ namespace DeviceInfo
                     DPath = getPath(_device.DevicePath);
                     for (int i = 0; i < DeviceID.Count; i++)
                     {
-                        string devID = DeviceID[i];
-                        string devPath = DevicePath[i];
-                        if (devID == VenDeveloper && devPath == DPath)
+                        if (DeviceID[i] == VenDeveloper && DevicePath[i] == DPath)
                         {
                             NewDev = false;
                             break;
@@ -778,32 +772,20 @@ namespace DeviceInfo
         /// </summary>
         private string getPath(string dpath)
         {
-            string result = "";
-            string sub = dpath;
-            string[] strArr = null;
-
-            char[] spearator = new char[1];
-            spearator[0] = '#';
-
-            strArr = sub.Split(spearator);
-            result = strArr[2];
-
-            return result;
+            return dpath.Split('#')[2];
         }
 
         private void getFilterNameandPath(string DevID, string DevPath, Guid Gategory, ref List<string> FilterName, ref List<string> FilterPath)
         {
             DsDevice[] _devs;
-            char[] spearator = new char[1];
             string[] strArr = null;
             string sub;
 
-            spearator[0] = ':';
             _devs = DsDevice.GetDevicesOfCat(Gategory);
 
             foreach (DsDevice _device in _devs)
             {
-                strArr = _device.DevicePath.Split(spearator);
+                strArr = _device.DevicePath.Split(':');
                 if (Gategory == FilterCategory.AMKSCapture)
                 {
                     if (_device.Name != null)
@@ -895,17 +877,13 @@ namespace DeviceInfo
 
         private void getDigitalInfo(string DevID, string DevPath, int i, ref DigitalDevInfo DInfo)
         {
-            Guid Source_Gategory, Receiver_Gategory;
             List<string> Source_FilterName = new List<string>();
             List<string> Source_FilterPath = new List<string>();
             List<string> ReceiverName = new List<string>();
             List<string> ReceiverPath = new List<string>();  
 
-            Source_Gategory = FilterCategory.BDASourceFiltersCategory;
-            Receiver_Gategory = FilterCategory.BDAReceiverComponentsCategory;
-
-            getFilterNameandPath(DevID, DevPath, Source_Gategory, ref Source_FilterName, ref Source_FilterPath);
-            getFilterNameandPath(DevID, DevPath, Receiver_Gategory, ref ReceiverName, ref ReceiverPath);
+            getFilterNameandPath(DevID, DevPath, FilterCategory.BDASourceFiltersCategory, ref Source_FilterName, ref Source_FilterPath);
+            getFilterNameandPath(DevID, DevPath, FilterCategory.BDAReceiverComponentsCategory, ref ReceiverName, ref ReceiverPath);
 
             if (i < Source_FilterName.Count)
             {
@@ -1200,8 +1178,7 @@ namespace DeviceInfo
             if (Re_Detect)
             {
                 graphBuilder = (IGraphBuilder)new FilterGraph();
-                ICaptureGraphBuilder2 captureGraph = null;
-                captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                ICaptureGraphBuilder2 captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 mediaControl = (IMediaControl)this.graphBuilder;
 
                 _hr = captureGraph.SetFiltergraph(this.graphBuilder);
@@ -1211,7 +1188,7 @@ namespace DeviceInfo
                 if (AInfo.TVTunerFilter != null)
                 {
                     
-                    _tunerFilter = this.CreateFilter(Tuner, AInfo.TVTunerFilter); ;
+                    _tunerFilter = this.CreateFilter(Tuner, AInfo.TVTunerFilter);
                     _hr = this.graphBuilder.AddFilter(_tunerFilter, "tuner filter");
                     if (_hr >= 0)
                     {
@@ -1237,7 +1214,7 @@ namespace DeviceInfo
 
                 if (AInfo.TVAudioFilter != null)
                 {                   
-                    _TVAudioFilter = this.CreateFilter(Audio, AInfo.TVAudioFilter); ;
+                    _TVAudioFilter = this.CreateFilter(Audio, AInfo.TVAudioFilter);
                     _hr = this.graphBuilder.AddFilter(_TVAudioFilter, "TVAudio filter");
                     if (_hr >= 0)
                     {
@@ -1361,7 +1338,6 @@ namespace DeviceInfo
         /// </summary>
         private int SetDVBTTuneing(IBaseFilter NetworkProvider)
         {
-            int hr = 0;
             ITuningSpace dvbTuningSpace = (ITuningSpace)new DVBTuningSpace();
             dvbTuningSpace.put_UniqueName("DVBT TuningSpace");
             dvbTuningSpace.put_FriendlyName("DVBT TuningSpace");
@@ -1377,13 +1353,11 @@ namespace DeviceInfo
             _locator.put_OuterFECRate(BinaryConvolutionCodeRate.RateNotSet);
             _locator.put_SymbolRate(-1);
             dvbTuningSpace.put_DefaultLocator(_locator);
-            hr = ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
-            return hr;
+            return ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
         }
 
         private int SetDVBSTuneing(IBaseFilter NetworkProvider)
         {
-            int hr = 0;
             ITuningSpace dvbTuningSpace = (ITuningSpace)new DVBSTuningSpace();
             dvbTuningSpace.put_UniqueName("DVBS TuningSpace");
             dvbTuningSpace.put_FriendlyName("DVBS TuningSpace");
@@ -1399,13 +1373,11 @@ namespace DeviceInfo
             _locator.put_OuterFECRate(BinaryConvolutionCodeRate.RateNotSet);
             _locator.put_SymbolRate(-1);
             dvbTuningSpace.put_DefaultLocator(_locator);
-            hr = ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
-            return hr;
+            return ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
         }
 
         private int SetATSCTuneing(IBaseFilter NetworkProvider)
         {
-            int hr = 0;
             ITuningSpace dvbTuningSpace = (ITuningSpace)new ATSCTuningSpace();
             dvbTuningSpace.put_UniqueName("ATSC TuningSpace");
             dvbTuningSpace.put_FriendlyName("ATSC TuningSpace");
@@ -1430,13 +1402,11 @@ namespace DeviceInfo
             ((IATSCLocator)_locator).put_PhysicalChannel(-1);
             ((IATSCLocator)_locator).put_TSID(-1);
             dvbTuningSpace.put_DefaultLocator(_locator);
-            hr = ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
-            return hr;
+            return ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
         }
 
         private int SetDVBCTuneing(IBaseFilter NetworkProvider)
         {
-            int hr = 0;
             ITuningSpace dvbTuningSpace = (ITuningSpace)new DVBTuningSpace();
             dvbTuningSpace.put_UniqueName("DVBC TuningSpace");
             dvbTuningSpace.put_FriendlyName("DVBC TuningSpace");
@@ -1452,28 +1422,22 @@ namespace DeviceInfo
             _locator.put_OuterFECRate(BinaryConvolutionCodeRate.RateNotSet);
             _locator.put_SymbolRate(-1);
             dvbTuningSpace.put_DefaultLocator(_locator);
-            hr = ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
-            
-            return hr;
+            return ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
         }
 
         private int checkTunerSourceNum(string Source, string DevicePath)
         {
-            string t;
             int _hr = 0, ret = 0;
             IBaseFilter NetworkProvider = null;
             IBaseFilter sourceFilter = null;
             IPin writer, reader;
-            Guid Gategory;
 
-            Gategory = FilterCategory.BDASourceFiltersCategory;
-            sourceFilter = CreateFilter(Gategory, Source,DevicePath);
+            sourceFilter = CreateFilter(FilterCategory.BDASourceFiltersCategory, Source, DevicePath);
 
             // Each probe puts a new graph in the shared graphBuilder and mediaControl fields, and
             // releases it with the filters bound into it on every way out.
             graphBuilder = (IGraphBuilder)new FilterGraph();
-            ICaptureGraphBuilder2 captureGraph = null;
-            captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+            ICaptureGraphBuilder2 captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
             mediaControl = (IMediaControl)this.graphBuilder;
             _hr = captureGraph.SetFiltergraph(this.graphBuilder);
             if (_hr != 0)
@@ -1498,10 +1462,7 @@ namespace DeviceInfo
             // provider that connects wins.
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft DVBT Network Provider";
-
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft DVBT Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
@@ -1530,10 +1491,7 @@ namespace DeviceInfo
 
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft ATSC Network Provider";
-
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft ATSC Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
@@ -1560,10 +1518,7 @@ namespace DeviceInfo
 
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft DVBS Network Provider";
-
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft DVBS Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
@@ -1597,10 +1552,7 @@ namespace DeviceInfo
 
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft DVBC Network Provider";
-
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft DVBC Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
@@ -1639,12 +1591,10 @@ namespace DeviceInfo
 
         private int checkTunerSourceType(string Source, string DevicePath)
         {
-            string t;
             int _hr = 0, ret = 0;
             IBaseFilter NetworkProvider = null;
             IBaseFilter sourceFilter = null;
             IPin writer, reader;
-            Guid Gategory;
 
             #region
             // Name checks come first and return without building a graph. The codes are DVB-T 1,
@@ -1675,12 +1625,10 @@ namespace DeviceInfo
             }
             #endregion
 
-            Gategory = FilterCategory.BDASourceFiltersCategory;
-            sourceFilter = CreateFilter(Gategory, Source, DevicePath);
+            sourceFilter = CreateFilter(FilterCategory.BDASourceFiltersCategory, Source, DevicePath);
 
             graphBuilder = (IGraphBuilder)new FilterGraph();
-            ICaptureGraphBuilder2 captureGraph = null;
-            captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+            ICaptureGraphBuilder2 captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
             mediaControl = (IMediaControl)this.graphBuilder;
             _hr = captureGraph.SetFiltergraph(this.graphBuilder);
             if (_hr != 0)
@@ -1699,9 +1647,7 @@ namespace DeviceInfo
 
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft DVBT Network Provider";
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft DVBT Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
@@ -1729,9 +1675,7 @@ namespace DeviceInfo
 
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft ATSC Network Provider";
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft ATSC Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
@@ -1757,9 +1701,7 @@ namespace DeviceInfo
 
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft DVBS Network Provider";
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft DVBS Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
                 if (_hr != 0)
                 {
@@ -1785,9 +1727,7 @@ namespace DeviceInfo
 
             if (ret == 0)
             {
-                Gategory = FilterCategory.BDANetworkProvidersCategory;
-                t = "Microsoft DVBC Network Provider";
-                NetworkProvider = CreateFilter(Gategory, t);
+                NetworkProvider = CreateFilter(FilterCategory.BDANetworkProvidersCategory, "Microsoft DVBC Network Provider");
                 _hr = this.graphBuilder.AddFilter(NetworkProvider, "Network Provider");
 
                 if (_hr != 0)
@@ -1822,14 +1762,11 @@ namespace DeviceInfo
             IBaseFilter sourceFilter = null;
             IBaseFilter Bda_ReceiverFilter = null;
             IPin writer, reader;
-            Guid Gategory;
 
-            Gategory = FilterCategory.BDASourceFiltersCategory;
-            sourceFilter = CreateFilter(Gategory, Source,SourcePath);
+            sourceFilter = CreateFilter(FilterCategory.BDASourceFiltersCategory, Source, SourcePath);
 
             graphBuilder = (IGraphBuilder)new FilterGraph();
-            ICaptureGraphBuilder2 captureGraph = null;
-            captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+            ICaptureGraphBuilder2 captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
             mediaControl = (IMediaControl)this.graphBuilder;
             _hr = captureGraph.SetFiltergraph(this.graphBuilder);
             if (_hr != 0)
@@ -1846,9 +1783,8 @@ namespace DeviceInfo
             }
 
             writer = DsFindPin.ByDirection(sourceFilter, PinDirection.Output, 0);
-            Gategory = FilterCategory.BDAReceiverComponentsCategory;
 
-            Bda_ReceiverFilter = CreateFilter(Gategory, Receiver, ReceiverPath);
+            Bda_ReceiverFilter = CreateFilter(FilterCategory.BDAReceiverComponentsCategory, Receiver, ReceiverPath);
             _hr = this.graphBuilder.AddFilter(Bda_ReceiverFilter, "receiver filter");
             if (_hr != 0)
             {
@@ -2119,7 +2055,6 @@ namespace DeviceInfo
         {
             TalviVel.SetInifile DeviceRes = new TalviVel.SetInifile(getFilePath());
             string Dev = Info.ID.ToUpper();
-            string tmp = "";
 
             if (Info.DevName != null)
             {
@@ -2133,14 +2068,12 @@ namespace DeviceInfo
             DeviceRes.SetIntValue(Dev, "Model", Info.Model);
             for (int i = 0; i < Info.DigitalInfo.Count; i++)
             {
-                tmp = "SourceType" + i.ToString();
-                DeviceRes.SetIntValue(Dev, tmp, Info.DigitalInfo[i].SourceType);
+                DeviceRes.SetIntValue(Dev, "SourceType" + i.ToString(), Info.DigitalInfo[i].SourceType);
             }
 
             for (int i = 0; i < Info.AnalogInfo.Count; i++)
             {
                 string tunerSpt = "";
-                tmp = "Support" + i.ToString();
                 if (Info.AnalogInfo[i].FM == true)
                 {
                     tunerSpt += ",FM";
@@ -2173,7 +2106,7 @@ namespace DeviceInfo
                 {
                     tunerSpt += "NO";
                 }
-                DeviceRes.SetStrValue(Dev, tmp, tunerSpt);
+                DeviceRes.SetStrValue(Dev, "Support" + i.ToString(), tunerSpt);
             }
 
             DeviceRes.SetBoolVale(Dev, "LineIn", Info.LineIn);
