@@ -625,25 +625,25 @@ namespace DeviceInfo
         /// the same card are counted once. Crossbar devices are added as they are. BDA sources are
         /// added only if their source type is non-zero.
         /// </summary>
-        private void checkDeviceID(Guid FilterGategory)
+        private void checkDeviceID(Guid Category)
         {
-            DsDevice[] _devs = DsDevice.GetDevicesOfCat(FilterGategory);
-            string VenDeveloper;
+            DsDevice[] _devs = DsDevice.GetDevicesOfCat(Category);
+            string DevID;
             string DPath;
             bool NewDev;
 
             foreach (DsDevice _device in _devs)
             {
-                VenDeveloper = "";
+                DevID = "";
                 DPath = "";
                 NewDev = true;
-                VenDeveloper = getFilterID(_device.DevicePath);
-                if (VenDeveloper != string.Empty)
+                DevID = getFilterID(_device.DevicePath);
+                if (DevID != string.Empty)
                 {
                     DPath = getPath(_device.DevicePath);
                     for (int i = 0; i < DeviceID.Count; i++)
                     {
-                        if (DeviceID[i] == VenDeveloper && DevicePath[i] == DPath)
+                        if (DeviceID[i] == DevID && DevicePath[i] == DPath)
                         {
                             NewDev = false;
                             break;
@@ -652,7 +652,7 @@ namespace DeviceInfo
 
                     if (NewDev)
                     {
-                        if (FilterGategory == FilterCategory.BDASourceFiltersCategory)
+                        if (Category == FilterCategory.BDASourceFiltersCategory)
                         {
                             // The path passed to checkTunerSourceType skips the first 12
                             // characters of the moniker path. The two-argument overload of
@@ -660,7 +660,7 @@ namespace DeviceInfo
                             // offset.
                             if (checkTunerSourceType(_device.Name, _device.DevicePath.Substring(12)) != 0)
                             {
-                                DeviceID.Add(VenDeveloper);
+                                DeviceID.Add(DevID);
                                 DevicePath.Add(DPath);
                                 // bOEMDev is the value getFilterID set for this device just above.
                                 // Reading it at any other point would pair the flag with the wrong
@@ -669,9 +669,9 @@ namespace DeviceInfo
                                 TotalDeviceCount++;
                             }
                         }
-                        else if (FilterGategory == FilterCategory.AMKSCrossbar)
+                        else if (Category == FilterCategory.AMKSCrossbar)
                         {
-                            DeviceID.Add(VenDeveloper);
+                            DeviceID.Add(DevID);
                             DevicePath.Add(DPath);
                             bOEMID.Add(bOEMDev);
                             TotalDeviceCount++;
@@ -775,18 +775,18 @@ namespace DeviceInfo
             return dpath.Split('#')[2];
         }
 
-        private void getFilterNameandPath(string DevID, string DevPath, Guid Gategory, ref List<string> FilterName, ref List<string> FilterPath)
+        private void getFilterNameandPath(string DevID, string DevPath, Guid Category, ref List<string> FilterName, ref List<string> FilterPath)
         {
             DsDevice[] _devs;
             string[] strArr = null;
             string sub;
 
-            _devs = DsDevice.GetDevicesOfCat(Gategory);
+            _devs = DsDevice.GetDevicesOfCat(Category);
 
             foreach (DsDevice _device in _devs)
             {
                 strArr = _device.DevicePath.Split(':');
-                if (Gategory == FilterCategory.AMKSCapture)
+                if (Category == FilterCategory.AMKSCapture)
                 {
                     if (_device.Name != null)
                     {
@@ -833,20 +833,20 @@ namespace DeviceInfo
         private int getTunerCount(string DevID, string DevPath, bool ISAnalog)
         {
             int result = 0;
-            Guid Gategory; 
+            Guid Category; 
             List<string> Name = new List<string>();
             List<string> Path = new List<string>();
 
             if (ISAnalog)
             {
-                Gategory = FilterCategory.AMKSCrossbar;
+                Category = FilterCategory.AMKSCrossbar;
             }
             else
             {
-                Gategory = FilterCategory.BDASourceFiltersCategory;
+                Category = FilterCategory.BDASourceFiltersCategory;
             }
 
-            getFilterNameandPath(DevID, DevPath, Gategory, ref Name, ref Path);
+            getFilterNameandPath(DevID, DevPath, Category, ref Name, ref Path);
 
             if (ISAnalog)
             {
@@ -901,7 +901,7 @@ namespace DeviceInfo
             {
                 // The receiver is matched by the same index i as the tuner and is kept only when
                 // the source output pin really connects to the receiver input pin in a test graph.
-                if (conformReceiver(DInfo.SourceFilter, DInfo.SourcePath, ReceiverName[i], ReceiverPath[i]))
+                if (confirmReceiver(DInfo.SourceFilter, DInfo.SourcePath, ReceiverName[i], ReceiverPath[i]))
                 {
                     DInfo.ReceiverFilter = ReceiverName[i];
                     DInfo.ReceiverPath = ReceiverPath[i];
@@ -1256,8 +1256,8 @@ namespace DeviceInfo
 
                         if (_CrossbarInterface != null)
                         {
-                            int iout, PinOutnum;
-                            _hr = _CrossbarInterface.get_PinCounts(out iout, out PinOutnum);
+                            int outputPinCount, inputPinCount;
+                            _hr = _CrossbarInterface.get_PinCounts(out outputPinCount, out inputPinCount);
 
                             if (_hr >= 0)
                             {
@@ -1266,7 +1266,7 @@ namespace DeviceInfo
                                 // Only input pins are checked, numbered from 0 to the second count
                                 // returned. Each video input is tested for routing to output 0 and
                                 // each audio input to output 1.
-                                for (int k = 0; k < PinOutnum; k++)
+                                for (int k = 0; k < inputPinCount; k++)
                                 {
                                     _hr = _CrossbarInterface.get_CrossbarPinInfo(true, k, out _iPinNo, out _connType);
                                     if (_hr >= 0)
@@ -1336,7 +1336,7 @@ namespace DeviceInfo
         /// tuning field is unset (-1 or NotSet), so that Connect can be tried without a real
         /// channel.
         /// </summary>
-        private int SetDVBTTuneing(IBaseFilter NetworkProvider)
+        private int SetDVBTTuning(IBaseFilter NetworkProvider)
         {
             ITuningSpace dvbTuningSpace = (ITuningSpace)new DVBTuningSpace();
             dvbTuningSpace.put_UniqueName("DVBT TuningSpace");
@@ -1356,7 +1356,7 @@ namespace DeviceInfo
             return ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
         }
 
-        private int SetDVBSTuneing(IBaseFilter NetworkProvider)
+        private int SetDVBSTuning(IBaseFilter NetworkProvider)
         {
             ITuningSpace dvbTuningSpace = (ITuningSpace)new DVBSTuningSpace();
             dvbTuningSpace.put_UniqueName("DVBS TuningSpace");
@@ -1376,7 +1376,7 @@ namespace DeviceInfo
             return ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
         }
 
-        private int SetATSCTuneing(IBaseFilter NetworkProvider)
+        private int SetATSCTuning(IBaseFilter NetworkProvider)
         {
             ITuningSpace dvbTuningSpace = (ITuningSpace)new ATSCTuningSpace();
             dvbTuningSpace.put_UniqueName("ATSC TuningSpace");
@@ -1405,7 +1405,7 @@ namespace DeviceInfo
             return ((ITuner)NetworkProvider).put_TuningSpace(dvbTuningSpace);
         }
 
-        private int SetDVBCTuneing(IBaseFilter NetworkProvider)
+        private int SetDVBCTuning(IBaseFilter NetworkProvider)
         {
             ITuningSpace dvbTuningSpace = (ITuningSpace)new DVBTuningSpace();
             dvbTuningSpace.put_UniqueName("DVBC TuningSpace");
@@ -1471,7 +1471,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetDVBTTuneing(NetworkProvider);
+                _hr = SetDVBTTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1500,7 +1500,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetATSCTuneing(NetworkProvider);
+                _hr = SetATSCTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1527,7 +1527,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetDVBSTuneing(NetworkProvider);
+                _hr = SetDVBSTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1561,7 +1561,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetDVBCTuneing(NetworkProvider);
+                _hr = SetDVBCTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1656,7 +1656,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetDVBTTuneing(NetworkProvider);
+                _hr = SetDVBTTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1684,7 +1684,7 @@ namespace DeviceInfo
                 }
                 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetATSCTuneing(NetworkProvider);
+                _hr = SetATSCTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1710,7 +1710,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetDVBSTuneing(NetworkProvider);
+                _hr = SetDVBSTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1737,7 +1737,7 @@ namespace DeviceInfo
                 }
 
                 reader = DsFindPin.ByDirection(NetworkProvider, PinDirection.Output, 0);
-                _hr = SetDVBCTuneing(NetworkProvider);
+                _hr = SetDVBCTuning(NetworkProvider);
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
@@ -1755,7 +1755,7 @@ namespace DeviceInfo
             return ret;
         }
 
-        private bool conformReceiver(string Source, string SourcePath, string Receiver, string ReceiverPath)
+        private bool confirmReceiver(string Source, string SourcePath, string Receiver, string ReceiverPath)
         {
             int _hr = 0;
             bool result = false;
@@ -1934,7 +1934,7 @@ namespace DeviceInfo
         {
             bool found = false;
             TalviVel.GetIniFile DeviceRes = new TalviVel.GetIniFile(getFilePath());
-            bool Dev = false;
+            bool sectionFound = false;
             string _devID = devID.ToUpper();
             string[] names = DeviceRes.GetAllSection();
 
@@ -1944,27 +1944,27 @@ namespace DeviceInfo
                 {
                     if (name == _devID)
                     {
-                        Dev = true;
+                        sectionFound = true;
                         break;
                     }
                 }
 
-                if (Dev)
+                if (sectionFound)
                 {
-                    string tmp = "";
+                    string key = "";
 
-                    // Every caller passes a non-empty Item, so tmp always becomes Item+i. Callers
+                    // Every caller passes a non-empty Item, so key always becomes Item+i. Callers
                     // pass "" for i to get plain keys such as "Name".
                     if (Item == "")
                     {
-                     tmp = Item;
+                     key = Item;
                     }
                     else
                     {
-                     tmp = Item + i;
+                     key = Item + i;
                     }
 
-                    result = DeviceRes.GetStrValue(devID, tmp, "");
+                    result = DeviceRes.GetStrValue(devID, key, "");
                     if (result != "")
                     {
                         found = true;
@@ -2007,7 +2007,7 @@ namespace DeviceInfo
         {
             bool found = false;
             TalviVel.GetIniFile OEMRes = new TalviVel.GetIniFile(getOEMPath());
-            bool Dev = false;
+            bool sectionFound = false;
             string _devID = devID.ToUpper();
             string[] names = OEMRes.GetAllSection();
 
@@ -2017,25 +2017,25 @@ namespace DeviceInfo
                 {
                     if (name == _devID)
                     {
-                        Dev = true;
+                        sectionFound = true;
                         break;
                     }
                 }
 
-                if (Dev)
+                if (sectionFound)
                 {
-                    string tmp = "";
+                    string key = "";
 
                     if (Item == "")
                     {
-                        tmp = Item;
+                        key = Item;
                     }
                     else
                     {
-                        tmp = Item + i;
+                        key = Item + i;
                     }
 
-                    result = OEMRes.GetStrValue(devID, tmp, "");
+                    result = OEMRes.GetStrValue(devID, key, "");
                     if (result != "")
                     {
                         found = true;
