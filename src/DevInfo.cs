@@ -194,11 +194,11 @@ namespace DeviceInfo
                         {
                             if ((DigitalTunerCount + AnalogTunerCount) > 1)
                             {
-                                Info[DevIndex].Model = 1;
+                                Info[DevIndex].Model = (int)DeviceModel.dmHybrid;
                             }
                             else if ((DigitalTunerCount + AnalogTunerCount) == 1)
                             {
-                                Info[DevIndex].Model = 0;
+                                Info[DevIndex].Model = (int)DeviceModel.dmSingle;
                             }
                         }
                         else
@@ -211,11 +211,11 @@ namespace DeviceInfo
                             {
                                 if ((DigitalTunerCount + AnalogTunerCount) > 1)
                                 {
-                                    Info[DevIndex].Model = 1;
+                                    Info[DevIndex].Model = (int)DeviceModel.dmHybrid;
                                 }
                                 else if ((DigitalTunerCount + AnalogTunerCount) == 1)
                                 {
-                                    Info[DevIndex].Model = 0;
+                                    Info[DevIndex].Model = (int)DeviceModel.dmSingle;
                                 }
                                 ResetKWInfo = true;
                             }
@@ -319,15 +319,15 @@ namespace DeviceInfo
                         // tuner, 1 for one digital plus one analog, and 0 for a single tuner.
                         if (DigitalTunerCount > 1 || AnalogTunerCount > 1)
                         {
-                            Info[DevIndex].Model = 2;
+                            Info[DevIndex].Model = (int)DeviceModel.dmMultiple;
                         }
                         else if ((DigitalTunerCount + AnalogTunerCount) > 1)
                         {
-                            Info[DevIndex].Model = 1;
+                            Info[DevIndex].Model = (int)DeviceModel.dmHybrid;
                         }
                         else if ((DigitalTunerCount + AnalogTunerCount) == 1)
                         {
-                            Info[DevIndex].Model = 0;
+                            Info[DevIndex].Model = (int)DeviceModel.dmSingle;
                         }
 
                         Info[DevIndex].LineIn = false;
@@ -435,11 +435,11 @@ namespace DeviceInfo
                     {
                         if ((DigitalTunerCount + AnalogTunerCount) > 1)
                         {
-                            Info[DevIndex].Model = 1;
+                            Info[DevIndex].Model = (int)DeviceModel.dmHybrid;
                         }
                         else if ((DigitalTunerCount + AnalogTunerCount) == 1)
                         {
-                            Info[DevIndex].Model = 0;
+                            Info[DevIndex].Model = (int)DeviceModel.dmSingle;
                         }
                     }
                     else
@@ -452,11 +452,11 @@ namespace DeviceInfo
                         {
                             if ((DigitalTunerCount + AnalogTunerCount) > 1)
                             {
-                                Info[DevIndex].Model = 1;
+                                Info[DevIndex].Model = (int)DeviceModel.dmHybrid;
                             }
                             else if ((DigitalTunerCount + AnalogTunerCount) == 1)
                             {
-                                Info[DevIndex].Model = 0;
+                                Info[DevIndex].Model = (int)DeviceModel.dmSingle;
                             }
                         }
                     }
@@ -1602,26 +1602,22 @@ namespace DeviceInfo
             // means no type was found, and checkDeviceID drops BDA sources that get 0.
             if (Source.Contains("DVBT") | Source.Contains("DVB-T"))
             {
-                ret = 1;
-                return ret;
+                return (int)TVSourceType.stDVBT;
             }
 
             if (Source.Contains("DVBS") | Source.Contains("DVB-S"))
             {
-                ret = 2;
-                return ret;
+                return (int)TVSourceType.stDVBS;
             }
 
             if (Source.Contains("ATSC"))
             {
-                ret = 3;
-                return ret;
+                return (int)TVSourceType.stATSC;
             }
 
             if (Source.Contains("DVBC") | Source.Contains("DVB-C"))
             {
-                ret = 6;
-                return ret;
+                return (int)TVSourceType.stDVBC;
             }
             #endregion
 
@@ -1660,7 +1656,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
-                    ret = 1;
+                    ret = (int)TVSourceType.stDVBT;
                 }
                 else
                 {
@@ -1688,7 +1684,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
-                    ret = 3;
+                    ret = (int)TVSourceType.stATSC;
                 }
                 else
                 {
@@ -1714,7 +1710,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
-                    ret = 2;
+                    ret = (int)TVSourceType.stDVBS;
                 }
                 else
                 {
@@ -1741,7 +1737,7 @@ namespace DeviceInfo
                 _hr = this.graphBuilder.Connect(reader, writer);
                 if (_hr == 0)
                 {
-                    ret = 6;
+                    ret = (int)TVSourceType.stDVBC;
                 }
                 else
                 {
